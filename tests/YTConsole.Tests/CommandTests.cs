@@ -9,9 +9,11 @@ namespace YTConsole.Tests
         /// <summary>
         /// Runs the built YTConsole as its own process, the way a user runs it.
         /// </summary>
-        public static (string Out, string Err) Run(params string[] args)
+        public static (string Out, string Err) Run(params string[] args) => RunIn(AppContext.BaseDirectory, args);
+
+        public static (string Out, string Err) RunIn(string workingDirectory, params string[] args)
         {
-            var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = workingDirectory };
             psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "YTConsole.dll"));
             foreach (var arg in args)
                 psi.ArgumentList.Add(arg);
