@@ -12,8 +12,6 @@ namespace YTConsole.Tests
     {
         readonly Process process;
 
-        public JsonElement Catalog { get; }
-
         public StandIn()
         {
             process = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "YoutubeStandIn.dll")) { RedirectStandardOutput = true });
@@ -21,48 +19,41 @@ namespace YTConsole.Tests
             process.StandardOutput.ReadLine();
             // The program runs as a child of this process and trusts the stand-in's certificate through this.
             Environment.SetEnvironmentVariable("SSL_CERT_FILE", certificate);
-            Catalog = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "catalog.json"))).RootElement;
         }
-
-        public JsonElement Find(string list, string id) =>
-            Catalog.GetProperty(list).EnumerateArray().First(e => e.GetProperty("id").GetString() == id);
 
         public void Dispose() => process.Kill();
     }
 
+    /// <summary>
+    /// Each expected value is the stand-in's catalog.json entry for the id asked for.
+    /// </summary>
     public class StandInTests : IClassFixture<StandIn>
     {
-        readonly StandIn standIn;
-
-        public StandInTests(StandIn standIn) => this.standIn = standIn;
+        static readonly string[] HugoVideos = { "hugoIntro01", "hugoThemes2", "hugoDeploy3", "hugoShort04" };
 
         static JsonElement Json(string output) => JsonDocument.Parse(output).RootElement;
+
+        static string[] Ids(JsonElement results) => results.EnumerateArray().Select(r => r.GetProperty("Id").GetProperty("Value").GetString()).ToArray();
 
         static long[] Sizes(JsonElement streams) => streams.EnumerateArray().Select(s => s.GetProperty("Size").GetProperty("Bytes").GetInt64()).ToArray();
 
         [Fact]
         public void VideoPrintsTheCatalogueEntry()
         {
-            var expected = standIn.Find("videos", "hugoIntro01");
             var video = Json(Run("video", "hugoIntro01", "proxy").Out).GetProperty("Video");
-            Assert.Equal(expected.GetProperty("title").GetString(), video.GetProperty("Title").GetString());
-            Assert.Equal(standIn.Find("channels", expected.GetProperty("channel").GetString()).GetProperty("title").GetString(),
-                video.GetProperty("Author").GetProperty("ChannelTitle").GetString());
-            Assert.Equal(TimeSpan.FromSeconds(expected.GetProperty("seconds").GetInt32()).ToString(), video.GetProperty("Duration").GetString());
-            Assert.Equal(expected.GetProperty("views").GetInt64(), video.GetProperty("Engagement").GetProperty("ViewCount").GetInt64());
-            Assert.Equal(expected.GetProperty("likes").GetInt64(), video.GetProperty("Engagement").GetProperty("LikeCount").GetInt64());
+            Assert.Equal("Hugo Tutorials #1: Installing Hugo", video.GetProperty("Title").GetString());
+            Assert.Equal("Hugo Lab", video.GetProperty("Author").GetProperty("ChannelTitle").GetString());
+            Assert.Equal("00:12:34", video.GetProperty("Duration").GetString());
+            Assert.Equal("48213 1290", video.GetProperty("Engagement").GetProperty("ViewCount") + " " + video.GetProperty("Engagement").GetProperty("LikeCount"));
         }
 
         [Fact]
         public void StreamsAreSplitIntoMuxedVideoOnlyAndAudioOnly()
         {
-            var expected = standIn.Find("videos", "hugoIntro01").GetProperty("streams").EnumerateArray().ToArray();
-            long[] SizesWhere(Func<string, bool> kind) =>
-                expected.Where(s => kind(s.GetProperty("mime").GetString())).Select(s => s.GetProperty("size").GetInt64()).ToArray();
             var streams = Json(Run("streams", "hugoIntro01", "proxy").Out).GetProperty("Streams");
-            Assert.Equal(SizesWhere(m => m.Contains(", ")), Sizes(streams.GetProperty("muxed")));
-            Assert.Equal(SizesWhere(m => m.StartsWith("video/") && !m.Contains(", ")), Sizes(streams.GetProperty("videoonly")));
-            Assert.Equal(SizesWhere(m => m.StartsWith("audio/")), Sizes(streams.GetProperty("audioonly")));
+            Assert.Equal(new long[] { 61000 }, Sizes(streams.GetProperty("muxed")));
+            Assert.Equal(new long[] { 150000, 120000 }, Sizes(streams.GetProperty("videoonly")));
+            Assert.Equal(new long[] { 24000, 29000 }, Sizes(streams.GetProperty("audioonly")));
         }
 
         [Fact]
@@ -108,6 +99,50 @@ namespace YTConsole.Tests
             var (output, error) = Run("video", "rainLoopMix", "trace", "proxy");
             Assert.StartsWith("Get Video ", error);
             Assert.Equal("Rain Loop Mix", Json(output).GetProperty("Video").GetProperty("Title").GetString());
+        }
+
+        [Fact]
+        public void PlaylistPrintsItsMetadataAndAllItsVideosInOrder()
+        {
+            var json = Json(Run("playlist", "PLhugoLabTutorials00001", "proxy").Out);
+            Assert.Equal("Hugo Tutorials", json.GetProperty("Playlist").GetProperty("Title").GetString());
+            Assert.Equal("Hugo Lab", json.GetProperty("Playlist").GetProperty("Author").GetProperty("ChannelTitle").GetString());
+            Assert.Equal(HugoVideos, Ids(json.GetProperty("Videos")));
+        }
+
+        [Fact]
+        public void ChannelvPrintsExactlyThatChannelsUploads()
+        {
+            Assert.Equal(new[] { "tomatoSeeds" }, Ids(Json(Run("channelv", "UCgardenDiariesChannel01", "proxy").Out)));
+        }
+
+        [Fact]
+        public void SearchFindsVideosPlaylistsAndChannelsAndStopsAtTheLimit()
+        {
+            var json = Json(Run("search", "hugo", "proxy").Out);
+            Assert.Equal(HugoVideos, Ids(json.GetProperty("Videos")));
+            Assert.Equal(new[] { "PLhugoLabTutorials00001", "PLmadeWithHugoLab00001" }, Ids(json.GetProperty("Playlists")));
+            Assert.Equal(new[] { "UChugoLabTutorials000001" }, Ids(json.GetProperty("Channels")));
+
+            json = Json(Run("search", "hugo", "2", "proxy").Out);
+            Assert.Equal(2, json.GetProperty("Videos").GetArrayLength());
+            Assert.Equal(0, json.GetProperty("Playlists").GetArrayLength());
+        }
+
+        [Fact]
+        public void SearchvReadsUpToTheLimitOrAllForANonNumericLimit()
+        {
+            Assert.Single(Ids(Json(Run("searchv", "hugo", "1", "proxy").Out).GetProperty("Videos")));
+            Assert.Equal(4, Ids(Json(Run("searchv", "hugo", "abc", "proxy").Out).GetProperty("Videos")).Length);
+        }
+
+        [Fact]
+        public void DebugWritesTheFixedSearchToAFile()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            Assert.Contains("See _output_searchv.json", RunIn(dir, "x", "debug", "proxy").Out);
+            var videos = Json(File.ReadAllText(Path.Combine(dir, "_output_searchv.json"))).GetProperty("Videos");
+            Assert.Equal(HugoVideos, Ids(videos));
         }
     }
 }
