@@ -415,7 +415,28 @@ public static class Program
 
     static async Task<int> GetChannelPlaylists()
     {
-        Console.WriteLine("Not implemented");
+        var youtube = GetYoutubeClient();
+
+        // YoutubeExplode has no call for a channel's playlists, so this searches playlists by the
+        // channel's title and keeps those that the channel owns.
+        var channel = await youtube.Channels.GetAsync(ObjectId);
+        List<PlaylistSearchResult> playlists = new List<PlaylistSearchResult>();
+        await foreach (var res in youtube.Search.GetPlaylistsAsync(channel.Title))
+        {
+            if (res.Author?.ChannelId == channel.Id)
+                playlists.Add(res);
+        }
+
+        string outputData = GetJson(new { Channel = channel, Playlists = playlists });
+        if (IsDebug)
+        {
+            File.WriteAllText("_output_channel_playlists.json", outputData);
+            Console.WriteLine("See _output_channel_playlists.json");
+        }
+        else
+        {
+            Console.WriteLine(outputData);
+        }
         return 0;
     }
 

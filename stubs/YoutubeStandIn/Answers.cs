@@ -46,6 +46,8 @@ public static class Answers
             case "/youtubei/v1/search":
                 return Text("application/json", Json(Search(request.GetProperty("query").GetString(),
                     request.GetProperty("params").GetString(), request.GetProperty("continuation").GetString())));
+            case string path when path.StartsWith("/channel/"):
+                return Text("text/html", ChannelPage(ChannelOf(path["/channel/".Length..])));
             default:
                 return (404, "text/plain", Array.Empty<byte>());
         }
@@ -70,6 +72,18 @@ public static class Answers
             + $"<meta itemprop=\"uploadDate\" content=\"{v.Uploaded}\"></head><body><div id=\"player\"></div>"
             + $"<script>var ytInitialPlayerResponse = {Json(Player(v))};</script>"
             + $"<script>var ytInitialData = {{\"likeButton\":{{\"label\":\"{v.Likes} likes\"}}}};</script></body></html>";
+    }
+
+    /// <summary>
+    /// An unknown channel's page has no og:url.
+    /// </summary>
+    static string ChannelPage(Channel c)
+    {
+        if (c == null)
+            return "<html><head></head><body></body></html>";
+        return $"<html><head><meta property=\"og:url\" content=\"https://www.youtube.com/channel/{c.Id}\">"
+            + $"<meta property=\"og:title\" content=\"{HttpUtility.HtmlAttributeEncode(c.Title)}\">"
+            + $"<meta property=\"og:image\" content=\"https://yt3.ggpht.com/{c.Id}=s176\"></head><body></body></html>";
     }
 
     static object Player(Video v)

@@ -144,5 +144,17 @@ namespace YTConsole.Tests
             var videos = Json(File.ReadAllText(Path.Combine(dir, "_output_searchv.json"))).GetProperty("Videos");
             Assert.Equal(HugoVideos, Ids(videos));
         }
+
+        [Fact]
+        public void ChannelplListsExactlyThatChannelsPlaylists()
+        {
+            var json = Json(Run("channelpl", "UChugoLabTutorials000001", "proxy").Out);
+            Assert.Equal("Hugo Lab", json.GetProperty("Channel").GetProperty("Title").GetString());
+            Assert.Equal(new[] { "PLhugoLabTutorials00001" }, Ids(json.GetProperty("Playlists")));
+
+            json = Json(Run("channelpl", "UCnoSuchChannel000000000", "proxy").Out);
+            Assert.Equal("channelpl", json.GetProperty("Id").GetString());
+            Assert.Equal("UCnoSuchChannel000000000", json.GetProperty("text").GetString());
+        }
     }
 }
