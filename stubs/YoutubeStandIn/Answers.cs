@@ -34,7 +34,7 @@ public static class Answers
                 string visitor = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
                 return Text("application/json", ")]}'[[null,null,[[[" + string.Concat(Enumerable.Repeat("null,", 13)) + Json(visitor) + "]]]]]");
             case "/watch":
-                return Text("text/html", WatchPage(query["v"], Find(query["v"])));
+                return Text("text/html", WatchPage(Find(query["v"])));
             case "/youtubei/v1/player":
                 return Text("application/json", Json(Player(Find(request.GetProperty("videoId").GetString()))));
             case "/videoplayback":
@@ -64,11 +64,11 @@ public static class Answers
     /// <summary>
     /// An unknown video's page has the player but no og:url, which the library reads as unavailable.
     /// </summary>
-    static string WatchPage(string id, Video v)
+    static string WatchPage(Video v)
     {
         if (v == null)
             return "<html><head></head><body><div id=\"player\"></div></body></html>";
-        return $"<html><head><meta property=\"og:url\" content=\"https://www.youtube.com/watch?v={id}\">"
+        return $"<html><head><meta property=\"og:url\" content=\"https://www.youtube.com/watch?v={v.Id}\">"
             + $"<meta itemprop=\"uploadDate\" content=\"{v.Uploaded}\"></head><body><div id=\"player\"></div>"
             + $"<script>var ytInitialPlayerResponse = {Json(Player(v))};</script>"
             + $"<script>var ytInitialData = {{\"likeButton\":{{\"label\":\"{v.Likes} likes\"}}}};</script></body></html>";
