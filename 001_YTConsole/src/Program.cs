@@ -28,7 +28,7 @@ public static class Program
     static bool IsDebug = false;
 
     //if true send traces to TraceTool (for analysis)
-    static bool TraceEnabed = false;
+    static bool TraceEnabled = false;
 
     static bool UseProxy = false;
 
@@ -289,7 +289,7 @@ public static class Program
             if (it == "debug")
                 IsDebug = true;
             if (it == "trace")
-                TraceEnabed = true;
+                TraceEnabled = true;
             if (it == "proxy")
                 UseProxy = true;
         }
@@ -524,7 +524,7 @@ public static class Program
 
     static void SendTrace(string msg)
     {
-        if (TraceEnabed)
+        if (TraceEnabled)
         {
             TraceTool.TTrace.Debug.Send(msg);
         }
@@ -535,7 +535,7 @@ public static class Program
     /// </summary>
     static void SendTrace(string msg, string msg2)
     {
-        if (TraceEnabed)
+        if (TraceEnabled)
         {
             TraceTool.TTrace.Debug.Send(msg, msg2);
         }
