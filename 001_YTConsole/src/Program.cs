@@ -142,7 +142,7 @@ public static class Program
         {
             // Any handler exception ends up here as JSON. Id holds the command name and text holds
             // the id or search term.
-            Console.WriteLine(GetJson(new { Error = de.Message.ToString(), Id = command, text = ObjectId }));
+            Console.WriteLine(GetJson(new { Error = de.Message, Id = command, text = ObjectId }));
         }
         // The exit code is always 0. Handler return values are discarded, including the 1 from
         // DownloadVideo.
@@ -201,9 +201,6 @@ public static class Program
 
         await foreach (var res in client.Search.GetVideosAsync(term))
         {
-            string id = res.Id;
-            string title = res.Title;
-            TimeSpan? dur = res.Duration;
             videos.Add(res);
             if (limit != 0)
                 if (videos.Count >= limit)
@@ -239,21 +236,14 @@ public static class Program
         {
             if (res is VideoSearchResult v)
             {
-                string id = v.Id;
-                string title = v.Title;
-                TimeSpan? dur = v.Duration;
                 videos.Add(v);
             }
             else if (res is PlaylistSearchResult p)
             {
-                string id = p.Id;
-                string title = p.Title;
                 playlists.Add(p);
             }
             else if (res is ChannelSearchResult c)
             {
-                string id = c.Id;
-                string title = c.Title;
                 channels.Add(c);
             }
 
