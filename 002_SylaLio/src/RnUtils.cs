@@ -21,11 +21,11 @@ namespace SylaLio
             // Only the first frame is converted; a source with no frames throws here.
             var bSource = decoder.Frames[0];
 
-            var outputStream = new BmpBitmapEncoder();
-            outputStream.Frames.Add(BitmapFrame.Create(bSource));
+            var encoder = new BmpBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bSource));
             // FileMode.Create overwrites any existing file at the target path.
             using (var outputFile = new FileStream(target, FileMode.Create)) {
-              outputStream.Save(outputFile);
+              encoder.Save(outputFile);
             }
         }
 
@@ -35,10 +35,10 @@ namespace SylaLio
             var decoder = new WmpBitmapDecoder(inputStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
             var bSource = decoder.Frames[0];
 
-            var outputStream = new JpegBitmapEncoder();
-            outputStream.Frames.Add(BitmapFrame.Create(bSource));
+            var encoder = new JpegBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bSource));
             using (var outputFile = new FileStream(target, FileMode.Create)) {
-              outputStream.Save(outputFile);
+              encoder.Save(outputFile);
             }
         }
     }
