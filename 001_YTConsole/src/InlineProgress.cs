@@ -5,13 +5,16 @@ internal class InlineProgress : IProgress<double>, IDisposable
 
     public InlineProgress()
     {
+        _posX = Console.CursorLeft;
+        _posY = Console.CursorTop;
     }
 
     /// <summary>
-    /// Progress is a 0–1 fraction. P1 shows 0.425 as 42.5%, each on a new line.
+    /// Progress is a 0–1 fraction. P1 shows 0.425 as 42.5%, each over the last at the start position.
     /// </summary>
     public void Report(double progress)
     {
+        Console.SetCursorPosition(_posX, _posY);
         Console.WriteLine($"{progress:P1}");
     }
 
