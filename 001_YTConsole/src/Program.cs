@@ -48,9 +48,10 @@ public static class Program
         SetDebugVars();
         if (IsDebug)
         {
-            // Debug mode replaces the first three arguments with a fixed video search. It needs at
-            // least three arguments, and this runs outside the try block, so an exception here is
-            // not turned into JSON.
+            // Debug mode replaces the first three arguments with a fixed video search. A two-argument
+            // line gets a three-slot array first, which _args shares for the limit.
+            if (args.Length < 3)
+                _args = args = new string[3];
             args[0] = "searchv";
             args[1] = "hugo tutorials";
             args[2] = "45";
@@ -303,10 +304,10 @@ public static class Program
 
         // Download the stream to file
         Console.Write($"Downloading stream: {streamInfo.Bitrate.BitsPerSecond} / {streamInfo.Container.Name}... ");
-        // The container name doubles as the extension. Id "abc" with container "webm" saves
-        // "abc.webm" in the working directory.
+        // The container name doubles as the extension. Id "abc" (or its watch URL) with container
+        // "webm" saves "abc.webm" in the working directory.
         var fileExtension = streamInfo.Container.Name;
-        var fileName = $"{ObjectId}.{fileExtension}";
+        var fileName = $"{VideoId.Parse(ObjectId)}.{fileExtension}";
         Console.WriteLine("Filename: " + fileName);
         // Download errors are handled here, so they print a message and stack trace rather than
         // Main's JSON. Manifest errors above still reach Main.
